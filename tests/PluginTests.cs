@@ -85,4 +85,14 @@ public class PluginTests
         plugin.Stop();
         Assert.True(Hud.Disposed);
     }
+
+    [Fact]
+    public void HudThatCannotBeCreatedStaysHiddenWithoutStoppingThePlugin()
+    {
+        Plugin hidden = new Plugin();
+        hidden.Host.Render = null;
+        hidden.Start();
+        hidden.Raise("GraphicsReset", EventArgs.Empty);
+        hidden.Stop();
+    }
 }
