@@ -42,6 +42,7 @@ namespace TimeAndExperience
                 lastXP = 0;
                 xpPerHour = 0;
                 earnedXP = 0;
+                UpdateHud();
             }
         }
 

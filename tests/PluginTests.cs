@@ -55,6 +55,7 @@ public class PluginTests
         Dispatch(0x02CF, value: 300);
         Assert.False(Command("/hello"));
         Assert.True(Command("/tereset"));
+        Assert.EndsWith("] 0 | 0 | 0/hr", Hud.Text);
         Dispatch(0x02CF, value: 500);
         Dispatch(0x02CF, value: 520);
         Assert.EndsWith("] 20 | 20 | 0/hr", Hud.Text);
