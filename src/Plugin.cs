@@ -15,7 +15,7 @@ namespace TimeAndExperience
         private string formattedTime;
         private DateTime startTime;
         private ulong startXP;
-        private ulong earnedXP;
+        private ulong totalXP;
         private ulong lastXP;
         private ulong xpPerHour;
 
@@ -41,7 +41,7 @@ namespace TimeAndExperience
                 startXP = 0;
                 lastXP = 0;
                 xpPerHour = 0;
-                earnedXP = 0;
+                totalXP = 0;
                 UpdateHud();
             }
         }
@@ -64,7 +64,7 @@ namespace TimeAndExperience
                 TimeSpan elapsed = DateTime.Now - startTime;
                 // Under one minute the rate stays 0, so there is never a division by zero minutes.
                 if (elapsed.TotalMinutes >= 1) {
-                    rate = (earnedXP - startXP) * 60 / (ulong)elapsed.TotalMinutes;
+                    rate = (totalXP - startXP) * 60 / (ulong)elapsed.TotalMinutes;
                 }
                 // Redraws only when the shown minute or the rate has changed, which keeps redraws
                 // rare.
@@ -78,12 +78,11 @@ namespace TimeAndExperience
                 // first total becomes the baseline and is not counted as a gain.
                 if (startXP == 0) {
                     startXP = xp;
-                    earnedXP = startXP;
+                    totalXP = startXP;
                 } else {
-                    // Gain since the previous total. earnedXP holds the last total seen, not the
-                    // session amount.
-                    lastXP = xp - earnedXP;
-                    earnedXP = xp;
+                    // Gain since the previous total.
+                    lastXP = xp - totalXP;
+                    totalXP = xp;
                 }
                 UpdateHud();
             }
@@ -120,7 +119,7 @@ namespace TimeAndExperience
 
             // Stored so onServerDispatch can tell when the displayed minute changes.
             formattedTime = DateTime.Now.ToString("t");
-            string time = String.Format("[{0}] {1:N0} | {2:N0} | {3:N0}/hr", formattedTime, lastXP, earnedXP - startXP, xpPerHour);
+            string time = String.Format("[{0}] {1:N0} | {2:N0} | {3:N0}/hr", formattedTime, lastXP, totalXP - startXP, xpPerHour);
 
             try {
                 xpHud.Clear();
