@@ -119,7 +119,7 @@ namespace TimeAndExperience
 
             // Stored so onServerDispatch can tell when the displayed minute changes.
             formattedTime = DateTime.Now.ToString("t");
-            string time = String.Format("[{0}] {1:N0} | {2:N0} | {3:N0}/hr", formattedTime, lastXP, totalXP - startXP, xpPerHour);
+            string text = String.Format("[{0}] {1:N0} | {2:N0} | {3:N0}/hr", formattedTime, lastXP, totalXP - startXP, xpPerHour);
 
             try {
                 xpHud.Clear();
@@ -129,7 +129,7 @@ namespace TimeAndExperience
 
                 xpHud.BeginRender();
                 xpHud.BeginText("Times New Roman", 16);
-                xpHud.WriteText(time, Color.White);
+                xpHud.WriteText(text, Color.White);
                 xpHud.EndText();
                 xpHud.EndRender();
             } catch (Exception ex) {
