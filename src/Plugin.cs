@@ -124,8 +124,7 @@ namespace TimeAndExperience
             try {
                 xpHud.Clear();
             
-                Color hudColor = Color.FromArgb(96, Color.Gray);
-                xpHud.Fill(hudColor);
+                xpHud.Fill(Color.FromArgb(96, Color.Gray));
 
                 xpHud.BeginRender();
                 xpHud.BeginText("Times New Roman", 16);
